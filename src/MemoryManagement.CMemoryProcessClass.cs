@@ -36,5 +36,19 @@ namespace MemoryManagement
 		[MethodImpl(MethodImplOptions.InternalCall)]
 		[DispId(50)]
 		public virtual extern void ClearParams();
+
+		public virtual extern event _IMemoryProcessEvents_OnErrorEventHandler OnError;
+
+		public virtual extern event _IMemoryProcessEvents_OnProgressEventHandler OnProgress;
+
+		public virtual extern event _IMemoryProcessEvents_OnScanStartEventHandler OnScanStart;
+
+		public virtual extern event _IMemoryProcessEvents_OnScaningItemEventHandler OnScaningItem;
+
+		public virtual extern event _IMemoryProcessEvents_OnScanFinishEventHandler OnScanFinish;
+
+		public virtual extern event _IMemoryProcessEvents_OnCleanStartEventHandler OnCleanStart;
+
+		public virtual extern event _IMemoryProcessEvents_OnCleanFinishEventHandler OnCleanFinish;
 	}
 }

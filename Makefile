@@ -1,0 +1,4 @@
+.PHONY: test example
+
+test:
+	dotnet build src/Interop.MemoryManagement.csproj
