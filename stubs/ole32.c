@@ -43,10 +43,8 @@ typedef struct Engine {
     size_t sink_count;
     char **items;
     size_t item_count;
-    int running, aborted; /* running: SCANING, CLEANING or 0 */
+    int running, aborted; /* running: ON_SCAN_START, ON_CLEAN_START or 0 */
 } Engine;
-
-enum { SCANING = 1, CLEANING };
 
 #define ENGINE(p, field) ((Engine *)((char *)(p) - offsetof(Engine, field)))
 
@@ -128,6 +126,27 @@ static uint16_t *to_bstr(const char *text)
     return (uint16_t *)(block + 1);
 }
 
+/* Runs a scan or a clean over the kept items: its start event, per item (and for a scan the item's
+ * name) the progress, then its finish event (the next slot) with the abort flag. */
+static void run(Engine *e, int start)
+{
+    add_ref(e);
+    e->running = start;
+    e->aborted = 0;
+    raise(e, start, 0);
+    for (size_t i = 0; i < e->item_count && !e->aborted; i++) {
+        if (start == ON_SCAN_START) {
+            uint16_t *item = to_bstr(e->items[i]);
+            raise(e, ON_SCANING_ITEM, (intptr_t)item);
+            free((uint32_t *)item - 1);
+        }
+        raise(e, ON_PROGRESS, (intptr_t)((i + 1) * 100 / e->item_count));
+    }
+    e->running = 0;
+    raise(e, start == ON_SCAN_START ? ON_SCAN_FINISH : ON_CLEAN_FINISH, e->aborted ? -1 : 0);
+    release(e);
+}
+
 static HRESULT scaning_start(void **self)
 {
     Engine *e = ENGINE(self, process);
@@ -151,39 +170,19 @@ static HRESULT scaning_start(void **self)
     }
     if (dir)
         closedir(dir);
-    add_ref(e);
-    e->running = SCANING;
-    e->aborted = 0;
-    raise(e, ON_SCAN_START, 0);
-    for (size_t i = 0; i < e->item_count && !e->aborted; i++) {
-        uint16_t *item = to_bstr(e->items[i]);
-        raise(e, ON_SCANING_ITEM, (intptr_t)item);
-        free((uint32_t *)item - 1);
-        raise(e, ON_PROGRESS, (intptr_t)((i + 1) * 100 / e->item_count));
-    }
-    e->running = 0;
-    raise(e, ON_SCAN_FINISH, e->aborted ? -1 : 0);
-    release(e);
+    run(e, ON_SCAN_START);
     return S_OK;
 }
 
 static HRESULT cleaning_start(void **self)
 {
     Engine *e = ENGINE(self, process);
-    add_ref(e);
     if (!e->item_count) {
+        add_ref(e);
         raise(e, ON_ERROR, 1); /* nothing scanned to clean */
         release(e);
-        return S_OK;
-    }
-    e->running = CLEANING;
-    e->aborted = 0;
-    raise(e, ON_CLEAN_START, 0);
-    for (size_t i = 0; i < e->item_count && !e->aborted; i++)
-        raise(e, ON_PROGRESS, (intptr_t)((i + 1) * 100 / e->item_count));
-    e->running = 0;
-    raise(e, ON_CLEAN_FINISH, e->aborted ? -1 : 0);
-    release(e);
+    } else
+        run(e, ON_CLEAN_START);
     return S_OK;
 }
 
@@ -191,14 +190,14 @@ static HRESULT cleaning_start(void **self)
 static HRESULT scaning_abort(void **self)
 {
     Engine *e = ENGINE(self, process);
-    e->aborted |= e->running == SCANING;
+    e->aborted |= e->running == ON_SCAN_START;
     return S_OK;
 }
 
 static HRESULT cleaning_abort(void **self)
 {
     Engine *e = ENGINE(self, process);
-    e->aborted |= e->running == CLEANING;
+    e->aborted |= e->running == ON_CLEAN_START;
     return S_OK;
 }
 
