@@ -49,16 +49,14 @@ namespace MemoryManagement
                 }
                 // Each handler gets its own sink and its own Advise cookie. Adding the same
                 // handler twice makes two separate subscriptions.
-                _IMemoryProcessEvents_SinkHelper cookie = new _IMemoryProcessEvents_SinkHelper();
-                int num;
+                _IMemoryProcessEvents_SinkHelper helper = new _IMemoryProcessEvents_SinkHelper();
                 // Advise runs before the helper goes into the list, so if it throws, the list
                 // never holds a helper without a valid cookie.
-                this.m_ConnectionPoint.Advise(cookie, out num);
-                cookie.m_dwCookie = num;
+                this.m_ConnectionPoint.Advise(helper, out helper.m_dwCookie);
                 // Only this one delegate field is set, and the matching remove method finds the
                 // helper by that field alone.
-                cookie.m_OnCleanFinishDelegate = handler;
-                this.m_aEventSinkHelpers.Add(cookie);
+                helper.m_OnCleanFinishDelegate = handler;
+                this.m_aEventSinkHelpers.Add(helper);
             }
             finally
             {
@@ -78,12 +76,10 @@ namespace MemoryManagement
                 {
                     this.Init();
                 }
-                _IMemoryProcessEvents_SinkHelper cookie = new _IMemoryProcessEvents_SinkHelper();
-                int num;
-                this.m_ConnectionPoint.Advise(cookie, out num);
-                cookie.m_dwCookie = num;
-                cookie.m_OnCleanStartDelegate = handler;
-                this.m_aEventSinkHelpers.Add(cookie);
+                _IMemoryProcessEvents_SinkHelper helper = new _IMemoryProcessEvents_SinkHelper();
+                this.m_ConnectionPoint.Advise(helper, out helper.m_dwCookie);
+                helper.m_OnCleanStartDelegate = handler;
+                this.m_aEventSinkHelpers.Add(helper);
             }
             finally
             {
@@ -103,12 +99,10 @@ namespace MemoryManagement
                 {
                     this.Init();
                 }
-                _IMemoryProcessEvents_SinkHelper cookie = new _IMemoryProcessEvents_SinkHelper();
-                int num;
-                this.m_ConnectionPoint.Advise(cookie, out num);
-                cookie.m_dwCookie = num;
-                cookie.m_OnErrorDelegate = handler;
-                this.m_aEventSinkHelpers.Add(cookie);
+                _IMemoryProcessEvents_SinkHelper helper = new _IMemoryProcessEvents_SinkHelper();
+                this.m_ConnectionPoint.Advise(helper, out helper.m_dwCookie);
+                helper.m_OnErrorDelegate = handler;
+                this.m_aEventSinkHelpers.Add(helper);
             }
             finally
             {
@@ -128,12 +122,10 @@ namespace MemoryManagement
                 {
                     this.Init();
                 }
-                _IMemoryProcessEvents_SinkHelper cookie = new _IMemoryProcessEvents_SinkHelper();
-                int num;
-                this.m_ConnectionPoint.Advise(cookie, out num);
-                cookie.m_dwCookie = num;
-                cookie.m_OnProgressDelegate = handler;
-                this.m_aEventSinkHelpers.Add(cookie);
+                _IMemoryProcessEvents_SinkHelper helper = new _IMemoryProcessEvents_SinkHelper();
+                this.m_ConnectionPoint.Advise(helper, out helper.m_dwCookie);
+                helper.m_OnProgressDelegate = handler;
+                this.m_aEventSinkHelpers.Add(helper);
             }
             finally
             {
@@ -153,12 +145,10 @@ namespace MemoryManagement
                 {
                     this.Init();
                 }
-                _IMemoryProcessEvents_SinkHelper cookie = new _IMemoryProcessEvents_SinkHelper();
-                int num;
-                this.m_ConnectionPoint.Advise(cookie, out num);
-                cookie.m_dwCookie = num;
-                cookie.m_OnScaningItemDelegate = handler;
-                this.m_aEventSinkHelpers.Add(cookie);
+                _IMemoryProcessEvents_SinkHelper helper = new _IMemoryProcessEvents_SinkHelper();
+                this.m_ConnectionPoint.Advise(helper, out helper.m_dwCookie);
+                helper.m_OnScaningItemDelegate = handler;
+                this.m_aEventSinkHelpers.Add(helper);
             }
             finally
             {
@@ -178,12 +168,10 @@ namespace MemoryManagement
                 {
                     this.Init();
                 }
-                _IMemoryProcessEvents_SinkHelper cookie = new _IMemoryProcessEvents_SinkHelper();
-                int num;
-                this.m_ConnectionPoint.Advise(cookie, out num);
-                cookie.m_dwCookie = num;
-                cookie.m_OnScanFinishDelegate = handler;
-                this.m_aEventSinkHelpers.Add(cookie);
+                _IMemoryProcessEvents_SinkHelper helper = new _IMemoryProcessEvents_SinkHelper();
+                this.m_ConnectionPoint.Advise(helper, out helper.m_dwCookie);
+                helper.m_OnScanFinishDelegate = handler;
+                this.m_aEventSinkHelpers.Add(helper);
             }
             finally
             {
@@ -203,12 +191,10 @@ namespace MemoryManagement
                 {
                     this.Init();
                 }
-                _IMemoryProcessEvents_SinkHelper cookie = new _IMemoryProcessEvents_SinkHelper();
-                int num;
-                this.m_ConnectionPoint.Advise(cookie, out num);
-                cookie.m_dwCookie = num;
-                cookie.m_OnScanStartDelegate = handler;
-                this.m_aEventSinkHelpers.Add(cookie);
+                _IMemoryProcessEvents_SinkHelper helper = new _IMemoryProcessEvents_SinkHelper();
+                this.m_ConnectionPoint.Advise(helper, out helper.m_dwCookie);
+                helper.m_OnScanStartDelegate = handler;
+                this.m_aEventSinkHelpers.Add(helper);
             }
             finally
             {
