@@ -214,7 +214,7 @@ namespace MemoryManagement
         {
             // This is the IID of the outgoing interface the sinks implement. FindConnectionPoint
             // throws a COMException if the object has no connection point for it.
-            Guid riid = new Guid(new byte[] { 163, 255, 244, 191, 160, 191, 249, 70, 190, 72, 220, 90, 105, 163, 254, 78 });
+            Guid riid = typeof(_IMemoryProcessEvents).GUID;
             this.m_ConnectionPointContainer.FindConnectionPoint(ref riid, out m_ConnectionPoint);
             // A fresh list is created each time the connection is re-established, because the last
             // removal drops the old one.
