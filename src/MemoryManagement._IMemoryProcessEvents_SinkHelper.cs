@@ -1,11 +1,12 @@
+using System.Runtime.InteropServices;
 namespace MemoryManagement
 {
 	/// <summary>
 	/// The native component calls these methods through its event interface; each one forwards to
 	/// the matching delegate, and an event with no delegate set is dropped without error.
 	/// </summary>
-	[global::System.Runtime.InteropServices.TypeLibType(global::System.Runtime.InteropServices.TypeLibTypeFlags.FHidden)]
-	[global::System.Runtime.InteropServices.ClassInterface(global::System.Runtime.InteropServices.ClassInterfaceType.None)]
+	[TypeLibType(TypeLibTypeFlags.FHidden)]
+	[ClassInterface(ClassInterfaceType.None)]
 	public sealed class _IMemoryProcessEvents_SinkHelper : _IMemoryProcessEvents
 	{
 		public _IMemoryProcessEvents_OnErrorEventHandler m_OnErrorDelegate;
